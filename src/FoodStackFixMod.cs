@@ -12,7 +12,6 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using RimWorld;
-using RimWorld.Planet;
 using Verse;
 using HarmonyLib;
 using UnityEngine;
