@@ -18,18 +18,18 @@ using UnityEngine;
 
 namespace FoodStackFix
 {
-    public class FoodStackFix : Verse.Mod
+    public class FoodStackFix : Mod
     {
-        public FoodStackFix(Verse.ModContentPack content) : base(content)
+        public FoodStackFix(ModContentPack content) : base(content)
         {
             // Creating the settings object runs ExposeData, which loads the saved limit into the
             // static field before any merge reads it.
             this.GetSettings<FoodStackFixSetting>();
         }
 
-        public override void DoSettingsWindowContents(UnityEngine.Rect inRect)
+        public override void DoSettingsWindowContents(Rect inRect)
         {
-            var listing_standard = new Verse.Listing_Standard();
+            var listing_standard = new Listing_Standard();
             listing_standard.Begin(inRect);
             listing_standard.Label("FoodStackFix.Slider".Translate() + FoodStackFixSetting.MaxStackIngredients.ToString());
             // Slider returns a float, so the cast truncates it; the result always stays within 3
@@ -67,7 +67,7 @@ namespace FoodStackFix
 
         public override void ExposeData()
         {
-            Scribe_Values.Look(ref FoodStackFixSetting.MaxStackIngredients, "MaxFoodStackIngredients", DefaultStackIngredients, false);
+            Scribe_Values.Look(ref MaxStackIngredients, "MaxFoodStackIngredients", DefaultStackIngredients, false);
             base.ExposeData();
         }
     }
@@ -158,7 +158,7 @@ namespace FoodStackFix
             // {A,B,C,D} gives {A,B,C}.
             foreach (var ingredient2 in destIngredients)
             {
-                if (list2.Count == (num))
+                if (list2.Count == num)
                 {
                     break;
                 }
@@ -185,7 +185,7 @@ namespace FoodStackFix
         {
             if (ingredients.NullOrEmpty())
             {
-                var key = (thing != null) ? thing.GetCompProperties<CompProperties_Ingredients>() : null;
+                var key = thing?.GetCompProperties<CompProperties_Ingredients>();
                 if (key != null)
                 {
                     return key.noIngredientsFoodKind;
@@ -223,7 +223,7 @@ namespace FoodStackFix
         /// Sorts in descending order of tag count; a missing ingredient entry or a missing tag list
         /// counts as zero.
         /// </summary>
-        private static readonly Func<ThingDef, ThingDef, int> MostTagsCmp = ((ThingDef a, ThingDef b) => Comparer<int>.Default.Compare(b.ingredient?.mergeCompatibilityTags?.Count ?? 0, a.ingredient?.mergeCompatibilityTags?.Count ?? 0));
+        private static readonly Func<ThingDef, ThingDef, int> MostTagsCmp = (ThingDef a, ThingDef b) => Comparer<int>.Default.Compare(b.ingredient?.mergeCompatibilityTags?.Count ?? 0, a.ingredient?.mergeCompatibilityTags?.Count ?? 0);
     }
 
     [HarmonyPatch(typeof(CompIngredients), "PreAbsorbStack")]
@@ -248,7 +248,7 @@ namespace FoodStackFix
                     break;
                 }
             }
-            return code.AsEnumerable();
+            return code;
         }
     }
 }
