@@ -94,7 +94,7 @@ namespace FoodStackFix
         private static bool Prefix(List<ThingDef> destIngredients, List<ThingDef> srcIngredients, ref bool lostImportantIngredients, ThingDef defToMake)
         {
             lostImportantIngredients = false;
-            var num = FoodStackFixSetting.MaxStackIngredients;
+            var maxIngredients = FoodStackFixSetting.MaxStackIngredients;
             // Taken before merging so it can be compared with the trimmed list at the end.
             var foodKindForStacking = GetFoodKindForStacking(destIngredients, defToMake);
             foreach (var item in srcIngredients)
@@ -103,7 +103,7 @@ namespace FoodStackFix
             }
             // Example: dest {A,B} plus src {B,C} gives {A,B,C}; with a limit of 3 nothing is
             // dropped.
-            if (destIngredients.Count <= num)
+            if (destIngredients.Count <= maxIngredients)
             {
                 return false;
             }
@@ -111,61 +111,61 @@ namespace FoodStackFix
             // The shuffle followed by a stable sort keeps the most-tagged types first and puts
             // equally tagged ones in random order.
             destIngredients.SortStable(MostTagsCmp);
-            var list = new List<IngredientCount>();
-            var list2 = new List<ThingDef>();
+            var recipeSlots = new List<IngredientCount>();
+            var kept = new List<ThingDef>();
             if (defToMake != null)
             {
                 var recipeDef = DefDatabase<RecipeDef>.AllDefs.FirstOrDefault(x => x.ProducedThingDef == defToMake);
                 if (recipeDef != null)
                 {
-                    list.AddRange(recipeDef.ingredients);
+                    recipeSlots.AddRange(recipeDef.ingredients);
                 }
             }
-            bool flag = true;
+            bool tagged = true;
             foreach (var ingredient in destIngredients)
             {
-                if (flag)
+                if (tagged)
                 {
                     // Once one type has no merge tags this stays false, so only the leading run of
                     // tagged types from the sorted list counts as important.
-                    flag = ingredient.ingredient?.mergeCompatibilityTags?.Any() == true;
+                    tagged = ingredient.ingredient?.mergeCompatibilityTags?.Any() == true;
                 }
-                bool flag2 = false;
-                if (list.Any())
+                bool inRecipe = false;
+                if (recipeSlots.Any())
                 {
                     // Each recipe slot can claim only one type, because a matched slot is removed
                     // from the list.
-                    var ingredientCount = list.FirstOrDefault(x => x.filter.Allows(ingredient));
+                    var ingredientCount = recipeSlots.FirstOrDefault(x => x.filter.Allows(ingredient));
                     if (ingredientCount != null)
                     {
-                        flag2 = true;
-                        list.Remove(ingredientCount);
+                        inRecipe = true;
+                        recipeSlots.Remove(ingredientCount);
                     }
                 }
-                if (flag || flag2)
+                if (tagged || inRecipe)
                 {
-                    list2.AddDistinct(ingredient);
+                    kept.AddDistinct(ingredient);
                 }
             }
             // With more important types than the limit, nothing is trimmed: the full merged list
             // stays and the flag is raised.
-            if (list2.Count > num)
+            if (kept.Count > maxIngredients)
             {
                 lostImportantIngredients = true;
                 return false;
             }
             // Fills the free slots from the sorted list. Example: limit 3, kept {A}, sorted
             // {A,B,C,D} gives {A,B,C}.
-            foreach (var ingredient2 in destIngredients)
+            foreach (var ingredient in destIngredients)
             {
-                if (list2.Count == num)
+                if (kept.Count == maxIngredients)
                 {
                     break;
                 }
-                list2.AddDistinct(ingredient2);
+                kept.AddDistinct(ingredient);
             }
             destIngredients.Clear();
-            destIngredients.AddRange(list2);
+            destIngredients.AddRange(kept);
             // Only with Biotech active; dropping the only non-meat type, for instance, turns Any
             // into Meat and raises the flag.
             if (ModsConfig.BiotechActive && GetFoodKindForStacking(destIngredients, defToMake) != foodKindForStacking)
