@@ -181,37 +181,37 @@ namespace FoodStackFix
         /// products that are not meat count for neither, so both kinds present, or none at all,
         /// gives Any. An empty list falls back to the def's no-ingredients kind.
         /// </summary>
-        private static FoodKind GetFoodKindForStacking(List<ThingDef> ingredients, ThingDef thing)
+        private static FoodKind GetFoodKindForStacking(List<ThingDef> ingredients, ThingDef def)
         {
             if (ingredients.NullOrEmpty())
             {
-                var key = thing?.GetCompProperties<CompProperties_Ingredients>();
-                if (key != null)
+                var props = def?.GetCompProperties<CompProperties_Ingredients>();
+                if (props != null)
                 {
-                    return key.noIngredientsFoodKind;
+                    return props.noIngredientsFoodKind;
                 }
                 return FoodKind.Any;
             }
             else
             {
-                bool flag = false;
-                bool flag2 = false;
+                bool hasNonMeat = false;
+                bool hasMeat = false;
                 for (int i = 0; i < ingredients.Count; i++)
                 {
                     if (FoodUtility.GetFoodKind(ingredients[i]) == FoodKind.Meat)
                     {
-                        flag2 = true;
+                        hasMeat = true;
                     }
                     else if (!ingredients[i].IsAnimalProduct)
                     {
-                        flag = true;
+                        hasNonMeat = true;
                     }
                 }
-                if (flag2 && !flag)
+                if (hasMeat && !hasNonMeat)
                 {
                     return FoodKind.Meat;
                 }
-                if (!flag2 && flag)
+                if (!hasMeat && hasNonMeat)
                 {
                     return FoodKind.NonMeat;
                 }
